@@ -1,0 +1,7 @@
+public enum eElement
+{
+    Fire,
+    Water,
+    Earth,
+    Air
+}
