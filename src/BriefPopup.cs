@@ -8,8 +8,9 @@ public class BriefPopup : MonoBehaviour
     public void Display(Action onPlayAgain)
     {
         gameObject.SetActive(true);
-        // Handlers accumulate: each call adds another subscriber and none is ever removed, so
-        // every earlier callback fires again on the next play-again.
+        // Removing before adding keeps one subscription per callback, so calling Display again
+        // with the same callback won't invoke it twice.
+        _onPlayAgain -= onPlayAgain;
         _onPlayAgain += onPlayAgain;
     }
 

@@ -185,6 +185,7 @@ public class HandController : MonoBehaviour
                 }
 
                 _selectedCard = null;
+                _journeyController.PrepareForDrop(dropZone);
 
                 // DOTween CubicBezier takes waypoint, then its two control handles: end point
                 // first, then start handle and end handle.

@@ -418,6 +418,12 @@ public class JourneyController : MonoBehaviour
         bool needsDelay = false;
         for (int i = 0; i < sequenceRewards.Count; i++)
         {
+            // A rewarded run's element no longer counts toward later runs.
+            for (int j = 0; j < sequenceRewards[i].Value.Count; j++)
+            {
+                sequenceRewards[i].Value[j].SetElementConsumed(sequenceRewards[i].Key.Element);
+            }
+
             // Sequence values
             for (int j = 0; j < sequenceRewards[i].Key.Stats.Count; j++)
             {
