@@ -160,15 +160,10 @@ namespace Example
             Engine.Frame(FrameTime);
         }
 
+        /// <summary>The card that the hand holds on the anchor: a card flying away from it is no longer tapped by the hand.</summary>
         public Card HandCard(int anchor)
         {
-            Card card = null;
-            foreach (Transform child in Children(Anchors[anchor].transform))
-            {
-                card = child.GetComponent<Card>() ?? card;
-            }
-
-            return card;
+            return Children(Anchors[anchor].transform).Select(child => child.GetComponent<Card>()).FirstOrDefault(card => card != null && card._onTap != null);
         }
 
         /// <summary>The card that stands on the zone, as the screen shows it.</summary>
