@@ -24,6 +24,7 @@ namespace Example
         public BriefPopup Brief;
         public TextMeshProUGUI PhaseLabel;
         public Button BeginButton;
+        public GaugeController GaugeController;
         public List<Gauge> Gauges = new List<Gauge>();
         public CharacterController Characters;
         public Transform CharactersAnchor;
@@ -66,7 +67,7 @@ namespace Example
                 GameObject gauge = Child(gauges, stats.ToString());
                 s.Gauges.Add(Set(gauge.AddComponent<Gauge>(), "_stats", stats, "_initialValue", 100.0f, "_maxValue", 100.0f, "_progression", gauge.AddComponent<Image>()));
             }
-            GaugeController gaugeController = gauges.AddComponent<GaugeController>();
+            s.GaugeController = gauges.AddComponent<GaugeController>();
 
             GameObject characters = Child(s.Root, "Characters");
             Character dom = MakeCharacter(Child(characters, "Dom"));
@@ -81,7 +82,7 @@ namespace Example
                 s.Zones.Add(Set(Child(journey, "Zone" + i, 2 * i, 1).AddComponent<DropZone>(), "_isAvailable", i >= startingCards.Count));
             }
             s.Journey = Set(journey.AddComponent<JourneyController>(), "_dropZones", new List<DropZone>(s.Zones), "_beginCardPrefabs", startingCards,
-                "_gaugeController", gaugeController, "_characterController", s.Characters, "_numberUIController", s.Numbers,
+                "_gaugeController", s.GaugeController, "_characterController", s.Characters, "_numberUIController", s.Numbers,
                 "_beginPhaseButton", buttonUI, "m_LaughClips", new[] { Clip("Laugh1"), Clip("Laugh2") });
 
             GameObject hand = Child(s.Root, "Hand");
@@ -94,7 +95,7 @@ namespace Example
                 "m_CardDropEndClip", Clip("CardDropEnd"), "m_AddCardsClip", Clip("AddCards"));
 
             Set(view.AddComponent<GameSceneView>(), "_gameOverPopup", s.Title, "_talritorsPopup", s.Studio, "_briefPopup", s.Brief,
-                "_handController", s.Hand, "_gaugeController", gaugeController, "_phaseIndexText", s.PhaseLabel, "m_Theme", Clip("Theme"));
+                "_handController", s.Hand, "_gaugeController", s.GaugeController, "_phaseIndexText", s.PhaseLabel, "m_Theme", Clip("Theme"));
             return s;
         }
 
