@@ -239,9 +239,15 @@ namespace Example
         private static List<Card> RegisterAssets()
         {
             List<CardElement> elements = new List<CardElement>();
+            List<CardData.CardElementCost> costs = new List<CardData.CardElementCost>();
+            List<CardData.CardElementSequence> sequences = new List<CardData.CardElementSequence>();
             foreach (eElement element in Enum.GetValues(typeof(eElement)))
             {
                 elements.Add(MakeElement(Asset("Elements/" + element), element));
+                CardData.eStats stats = element == eElement.Fire || element == eElement.Earth ? Hunger : Sanity;
+                costs.Add(new CardData.CardElementCost { Element = element, Stats = { Stat(stats, -3) } });
+                sequences.Add(new CardData.CardElementSequence { Element = element, Amount = 2, Stats = { Stat(stats, 10) }, Characters = { "Cat" } });
+                sequences.Add(new CardData.CardElementSequence { Element = element, Amount = 3, Stats = { Stat(stats, 20) }, Characters = { "Cat", "Owl" } });
             }
 
             List<Card.StuffChoice> stuff = new List<Card.StuffChoice>
@@ -255,15 +261,6 @@ namespace Example
                 new CardGenerator.CardTemplateChoice { CardPrefab = MakeTemplate("Templates/Single", 1, 2, elements, stuff), Probability = 0.4f },
             });
 
-            List<CardData.CardElementCost> costs = new List<CardData.CardElementCost>();
-            List<CardData.CardElementSequence> sequences = new List<CardData.CardElementSequence>();
-            foreach (eElement element in Enum.GetValues(typeof(eElement)))
-            {
-                CardData.eStats stats = element == eElement.Fire || element == eElement.Earth ? Hunger : Sanity;
-                costs.Add(new CardData.CardElementCost { Element = element, Stats = { Stat(stats, -3) } });
-                sequences.Add(new CardData.CardElementSequence { Element = element, Amount = 2, Stats = { Stat(stats, 10) }, Characters = { "Cat" } });
-                sequences.Add(new CardData.CardElementSequence { Element = element, Amount = 3, Stats = { Stat(stats, 20) }, Characters = { "Cat", "Owl" } });
-            }
             Set(Asset("Data/CardData").AddComponent<CardData>(), "_cardGenerator", generator, "_cardElementCosts", costs, "_cardElementSequences", sequences,
                 "_phaseStatusChange", new List<CardData.StatsValue> { Stat(Hunger, -5), Stat(Sanity, -5) },
                 "_gaugeSpeed", new List<CardData.GaugeSpeed>

@@ -330,12 +330,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             T component = (T)Attach((Component)Activator.CreateInstance(typeof(T), true));
-            if (component is MonoBehaviour behaviour && activeInHierarchy)
-            {
-                behaviour.awoken = true;
-                Engine.Send(behaviour, "Awake");
-            }
-
+            Engine.Wake(this);
             return component;
         }
 
