@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class CardManager : MonoBehaviour
@@ -102,9 +103,8 @@ public class CardManager : MonoBehaviour
         _cardPrefabs.AddRange(Resources.LoadAll<Card>(CardsPath));
 
         _cardPoolAvailablePrefabs.Clear();
-        _cardPoolAvailablePrefabs.AddRange(_cardPrefabs);
-        // A random comparison is not a consistent ordering, so this only gives a rough shuffle.
-        _cardPoolAvailablePrefabs.Sort((a, b) => { return UnityEngine.Random.Range(-1, 2); });
+        // Each card draws one random key, so the order is a consistent shuffle.
+        _cardPoolAvailablePrefabs.AddRange(_cardPrefabs.OrderBy(card => UnityEngine.Random.Range(0f, 1f)));
 
         _cardPoolInUsePrefabs.Clear();
     }

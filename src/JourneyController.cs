@@ -415,9 +415,9 @@ public class JourneyController : MonoBehaviour
 
         patterns.Clear();
 
-        bool needsDelay = false;
         for (int i = 0; i < sequenceRewards.Count; i++)
         {
+            bool needsDelay = false;
             // A rewarded run's element no longer counts toward later runs.
             for (int j = 0; j < sequenceRewards[i].Value.Count; j++)
             {
@@ -471,8 +471,7 @@ public class JourneyController : MonoBehaviour
                 }
             }
 
-            // Once any reward displayed, every later sequence also waits, even if it showed
-            // nothing.
+            // Only a sequence that displayed something waits.
             if (needsDelay)
             {
                 yield return new WaitForSeconds(DELAY_BETWEEN_SEQUENCE_PHASE);
