@@ -292,7 +292,7 @@ public class JourneyController : MonoBehaviour
             _cardJourney.RemoveRange(_cardJourney.Count - newCards.Count, newCards.Count);
 
             // Résolution
-            _characterController.Dom.PlayAnimation("Walk");
+            _characterController.Dom.PlayAnimation(Character.ANIM_WALK);
         }
 
         // If no card moved (all null), m_MovingCardCount stays 0 and OnMoveCardComplete never
@@ -312,7 +312,7 @@ public class JourneyController : MonoBehaviour
 
             _onPhaseDone?.Invoke();
 
-            _characterController.Dom.PlayAnimation("Idle");
+            _characterController.Dom.PlayAnimation(Character.ANIM_IDLE);
         }
     }
 
@@ -454,9 +454,9 @@ public class JourneyController : MonoBehaviour
                     character.transform.SetParent(sequenceRewards[i].Value[lastCardIndex].GetCardElement(sequenceRewards[i].Key.Element).transform, false);
                     character.transform.localPosition = new Vector3(0, 0, CHARACTER_CARD_OFFSET);
                     character.transform.eulerAngles = Vector3.zero;
-                    character.PlayAnimation("Pop");
+                    character.PlayAnimation(Character.ANIM_POP);
 
-                    _characterController.Dom.PlayAnimation("Happy");
+                    _characterController.Dom.PlayAnimation(Character.ANIM_HAPPY);
 
                     for (int j = 0; j < character.StatsBonus.Count; j++)
                     {
@@ -490,8 +490,7 @@ public class JourneyController : MonoBehaviour
 
                 Debug.Log($"[PHASE] Gauge {stats[i].Stats.ToString()}: {(stats[i].Value >= 0 ? "+" : "")} {stats[i].Value}");
 
-                Character character = _characterController.Dom;
-                _numberUIController.DisplayNumber(stats[i].Stats, stats[i].Value, character.transform.position);
+                _numberUIController.DisplayNumber(stats[i].Stats, stats[i].Value, _characterController.Dom.transform.position);
 
                 yield return new WaitForSeconds(COST_DELAY);
             }
