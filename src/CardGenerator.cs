@@ -21,9 +21,9 @@ public class CardGenerator : MonoBehaviour
     /// </summary>
     public Card GenerateCard()
     {
-        CardTemplateChoice choices = ChooseFromChoice(_cardTemplates);
+        CardTemplateChoice choice = ChooseFromChoice(_cardTemplates);
 
-        Card card = Instantiate(choices.CardPrefab);
+        Card card = Instantiate(choice.CardPrefab);
         card.Generate();
 
         return card;

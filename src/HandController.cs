@@ -37,7 +37,7 @@ public class HandController : MonoBehaviour
     [SerializeField] private JourneyController _journeyController;
     [SerializeField] private Transform m_Camera;
     private Card _selectedCard;
-    private bool _onDead;
+    private bool _isDead;
 
     [SerializeField] private AudioClip[] m_CardSelectClips;
     [SerializeField] private AudioClip m_CardDropStartClip;
@@ -61,7 +61,7 @@ public class HandController : MonoBehaviour
 
     public void Initialize()
     {
-        _onDead = false;
+        _isDead = false;
 
         if (_journeyController != null)
         { 
@@ -76,7 +76,7 @@ public class HandController : MonoBehaviour
 
     public void OnDead()
     {
-        _onDead = true;
+        _isDead = true;
     }
 
     private void AddMissingCards()
@@ -106,7 +106,7 @@ public class HandController : MonoBehaviour
 
     private void OnCardSelect(Card card)
     {
-        if (_onDead)
+        if (_isDead)
             return;
 
         // Tapping the selected card again toggles it off, so at most one card is selected at a
@@ -142,7 +142,7 @@ public class HandController : MonoBehaviour
     {
         // Taps during the phase animation are ignored so cards cannot be placed or taken back
         // while the journey shifts.
-        if (_onDead || (_journeyController != null && _journeyController.IsInTransition))
+        if (_isDead || (_journeyController != null && _journeyController.IsInTransition))
         {
             return; // No input
         }

@@ -368,11 +368,11 @@ public class JourneyController : MonoBehaviour
                 continue;
 
             // Get current card elements
-            List<eElement> currenElements = new List<eElement>();
+            List<eElement> currentElements = new List<eElement>();
             List<CardElement> currentUnconsumedElements = cards[i].GetUnconsumedElements();
             for (int j = 0; j < currentUnconsumedElements.Count; j++)
             {
-                currenElements.Add(currentUnconsumedElements[j].Element);
+                currentElements.Add(currentUnconsumedElements[j].Element);
             }
             
             // Clear old sequence that's not included in the new one
@@ -381,7 +381,7 @@ public class JourneyController : MonoBehaviour
             {
                 // An element missing from this card ends its run, which is rewarded before this
                 // card's elements are added.
-                if (!currenElements.Contains(element))
+                if (!currentElements.Contains(element))
                 {
                     sequenceRewards.AddRange(TryGiveRewards(element, patterns[element]));
                     toRemove.Add(element);
@@ -394,15 +394,15 @@ public class JourneyController : MonoBehaviour
             }
 
             // Update or add sequence
-            for (int j = 0; j < currenElements.Count; j++)
+            for (int j = 0; j < currentElements.Count; j++)
             {
-                if (patterns.ContainsKey(currenElements[j]))
+                if (patterns.ContainsKey(currentElements[j]))
                 {
-                    patterns[currenElements[j]].Add(cards[i]);
+                    patterns[currentElements[j]].Add(cards[i]);
                 }
                 else
                 {
-                    patterns.Add(currenElements[j], new List<Card>() { cards[i] });
+                    patterns.Add(currentElements[j], new List<Card>() { cards[i] });
                 }
             }
         }
